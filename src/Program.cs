@@ -47,10 +47,15 @@ namespace NPC_Anim_XML_Lua
 				return;
 			}
 
-			// The root element must be "sequence" with a "framelist" child, otherwise a null node
-			// is dereferenced below.
+			// The root element must be "sequence" with a "framelist" child
 			XmlNode sequenceNode = doc.SelectSingleNode("sequence");
-			XmlNode frameListNode = sequenceNode.SelectSingleNode("framelist");
+			XmlNode frameListNode = sequenceNode?.SelectSingleNode("framelist");
+			if (frameListNode == null)
+			{
+				Console.WriteLine("Error finding the sequence's framelist node");
+
+				return;
+			}
 
 			// Retrieve the frame list
 			XmlNodeList frameList = frameListNode.SelectNodes("frame");
